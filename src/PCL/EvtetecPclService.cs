@@ -80,6 +80,9 @@ namespace PCL
                             case (int)CustomCommands.StopPcl:
                                 PclServiceWrapper.ApiStopServiceWithService();
                                 break;
+                            case (int)CustomCommands.ActivateCompanion:
+                                PclUtilitiesWrapper.ActivateByConfig(_strB, new StringBuilder(100));
+                                break;
                         }
                 }
 
