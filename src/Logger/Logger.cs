@@ -11,7 +11,7 @@ namespace Logger
 
         private static readonly object Obj = new object();
 
-        public const string FileName = @"PCL.log";
+        private const string FileName = @"PCL.log";
 
         #endregion Fields
 

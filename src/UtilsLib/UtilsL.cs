@@ -14,7 +14,7 @@ namespace UtilsLib
             UsbCOMString
         }
 
-        public const string ConfigIniFile = @"Config.ini";
+        private const string ConfigIniFile = @"Config.ini";
 
         #endregion Fields
 

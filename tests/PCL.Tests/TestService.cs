@@ -14,7 +14,7 @@ namespace PCL.Tests
     {
         public static readonly int Port = Convert.ToInt32(UtilsL.ConfigIniValue(UtilsL.ConfigIniType.HostPort));
         public static readonly string Companion = UtilsL.ConfigIniValue(UtilsL.ConfigIniType.UsbCOMString);
-        static readonly string LogFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Logger.Logger.FileName);
+        static readonly string LogFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PCL.log");
         readonly long _logStart;
 
         public TestService(string companion)
