@@ -25,15 +25,13 @@ namespace PCL.Tests
         [Fact]
         public void StopClosesTerminalAndPort()
         {
-            using (var service = new TestService(TestService.Companion))
-            {
-                service.StopService();
+            var service = new TestService(TestService.Companion);
+            service.StopService();
 
-                Assert.Contains("[Warning] OnStop Service Stopped", service.Log());
-                Assert.False(TestService.Listening());
-                uint serialNumber = 0, productNumber = 0;
-                Assert.False(getTerminalInfo(ref serialNumber, ref productNumber));
-            }
+            Assert.Contains("[Warning] OnStop Service Stopped", service.Log());
+            Assert.False(TestService.Listening());
+            uint serialNumber = 0, productNumber = 0;
+            Assert.False(getTerminalInfo(ref serialNumber, ref productNumber));
         }
     }
 }
