@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -26,7 +27,12 @@ namespace PCL.Tests
         public void StopClosesTerminalAndPort()
         {
             var service = new TestService(TestService.Companion);
+            TestService.Send("<Request><Command>Sale</Command></Request>");
+            var stopwatch = Stopwatch.StartNew();
             service.StopService();
+
+            // no thread of the server's is left to wait out and abort
+            Assert.InRange(stopwatch.ElapsedMilliseconds, 0, 2000);
 
             Assert.Contains("[Warning] OnStop Service Stopped", service.Log());
             Assert.False(TestService.Listening());

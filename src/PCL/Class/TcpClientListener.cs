@@ -94,9 +94,12 @@ namespace PCL.Class
 						try
 						{
 							_clientSocket.Close();
-							_clientListenerThread.Join(3210);
-							if (_clientListenerThread != null && _clientListenerThread.IsAlive)
-								_clientListenerThread.Abort();
+							if (_clientListenerThread != Thread.CurrentThread)
+							{
+								_clientListenerThread.Join(3210);
+								if (_clientListenerThread != null && _clientListenerThread.IsAlive)
+									_clientListenerThread.Abort();
+							}
 						}
 						catch
 						{

@@ -79,6 +79,7 @@ namespace PCL.Class
 			public void StopServerWithService()
 				{
 					_mStopServer = true;
+					_mStopPurging = true;
 					if (_mServer != null)
 					{
 						try
@@ -112,7 +113,6 @@ namespace PCL.Class
 							_mPurgingThread = null;
 						}
 					}
-	                _mStopPurging = true;
 	            }
 	
 	//---------------------------------------------	Server Stop.
@@ -151,6 +151,10 @@ namespace PCL.Class
 							}
 							executorSocketListener.StartSocketListener();
 						}
+						catch (SocketException e) when (!_mStopServer)
+						{
+							Globals.Instance.Log.Error(e.Message, "ServerThreadStart", false);
+						}
 						catch
 						{
 							_mStopServer = true;
@@ -181,7 +185,8 @@ namespace PCL.Class
 							}
 						}
 
-                        Thread.Sleep(10000);
+                        for (int i = 0; i < 100 && !_mStopPurging; i++)
+                            Thread.Sleep(100);
 					}
 				}
 	}
