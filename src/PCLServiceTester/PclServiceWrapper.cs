@@ -80,19 +80,21 @@ namespace PCL.Class
 
         private static bool _ifApiDoTransactionEx = false;
         private static bool _firstTransaction = true;
+        private static IntPtr _transactionReq = IntPtr.Zero;
+        private static IntPtr _transactionResp = IntPtr.Zero;
 
         public static bool _ApiDoTransactionExWithService(string requestStr, StringBuilder outBuffer)
         {
             #region Red Button press
-            if (_ifApiDoTransactionEx)
+            bool iReq = requestStr.Contains("\x17") || requestStr.Contains(@"\x17") || requestStr.Contains(@"<RedButton>Hit</RedButton>");
+            if (_ifApiDoTransactionEx && !iReq)
             {
                 outBuffer.Replace(outBuffer.ToString(), Utils.CheckOutput(requestStr, @"", "10045"));
                 Globals.Instance.Log.Warning("Timeout. You should check the status of the last transaction.\r\nThe prev. transaction is already running", "ApiDoTransactionExWithService (PclServiceWrapper)", false);
                 _ifApiDoTransactionEx = false;
                 return false;
             }
-            bool iReq = requestStr.Contains("\x17") || requestStr.Contains(@"\x17") || requestStr.Contains(@"<RedButton>Hit</RedButton>");
-            _ifApiDoTransactionEx = !iReq;
+            _ifApiDoTransactionEx |= !iReq;
             if (iReq)
             {
                 if (PinpadButton("\x17"))
@@ -136,11 +138,13 @@ namespace PCL.Class
                         return true;
                     }
 
-                    IntPtr transactionReq = create_itransactionin();
-                    IntPtr transactionResp = create_itransactionout();
+                    if (_transactionReq == IntPtr.Zero)
+                        _transactionReq = create_itransactionin();
+                    if (_transactionResp == IntPtr.Zero)
+                        _transactionResp = create_itransactionout();
                     ulong outBufferSize = Convert.ToUInt64(outBuffer.Length);
-                    res = ApiDoTransactionEx(transactionReq,
-                        transactionResp,
+                    res = ApiDoTransactionEx(_transactionReq,
+                        _transactionResp,
                         51037,
                         requestStr,
                         (uint)requestStr.Length,

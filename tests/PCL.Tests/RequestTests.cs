@@ -34,12 +34,27 @@ namespace PCL.Tests
         }
 
         [Fact]
-        public void RedKeyIsPressed()
+        public async Task RedKeyIsPressed()
         {
             using (new TestService(TestService.Companion))
             {
                 foreach (string request in new[] { "\x17", @"\x17", "<RedButton>Hit</RedButton>" })
                     Assert.Equal("<RedButton>Pressed</RedButton>", TestService.Send(request));
+
+                // the key aborts a transaction that is still at the terminal
+                Environment.SetEnvironmentVariable("PCLSTUB_DELAY_MS", "2000");
+                try
+                {
+                    Task<string> sale = Task.Run(() => TestService.Send("<Request><Command>Sale</Command></Request>"));
+                    Thread.Sleep(700);
+                    Assert.Equal("<RedButton>Pressed</RedButton>", TestService.Send("<RedButton>Hit</RedButton>"));
+                    Assert.Equal(Answer("Refund", "10045"), TestService.Send("<Request><Command>Refund</Command></Request>"));
+                    await sale;
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("PCLSTUB_DELAY_MS", null);
+                }
             }
         }
 
