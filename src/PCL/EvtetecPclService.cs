@@ -31,11 +31,13 @@ namespace PCL
             {
                 try
                 {
-                    StartWindowsService();
+                    if (!StartWindowsService())
+                        throw new InvalidOperationException("Can't Open PCL");
                 }
                 catch (Exception e)
                 {
                     Globals.Instance.Log.Error(e.Message, "OnStart1", false);
+                    throw;
                 }
             }
 

@@ -46,7 +46,7 @@ namespace PCL
             // 
             serviceInstaller2.Description = "Evtetec Payment Service";
             serviceInstaller2.DisplayName = "Evtetec Payment Service";
-            serviceInstaller2.ServiceName = "EvtetecPaymentService";
+            serviceInstaller2.ServiceName = "EvtetecPclService";
             serviceInstaller2.StartType = ServiceStartMode.Automatic;
             // 
             // Installers 

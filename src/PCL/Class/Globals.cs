@@ -34,7 +34,7 @@ namespace PCL.Class
             {
                 var version = Assembly.GetExecutingAssembly().GetName().Version;
                 return string.Format(CultureInfo.InvariantCulture, "{0}.{1}.{2}.{3} ({4})",
-                              version.Major, version.Minor, version.Revision, version.Build, Assembly.GetExecutingAssembly().GetName().Name);
+                              version.Major, version.Minor, version.Build, version.Revision, Assembly.GetExecutingAssembly().GetName().Name);
             }
         }
 
