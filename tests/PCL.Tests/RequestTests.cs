@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -7,6 +6,8 @@ namespace PCL.Tests
 {
     public class RequestTests
     {
+        const string Sale = "<Request><Command>Sale</Command></Request>";
+
         static string Answer(string command, string resultCode) =>
             $"<Response>\r\n   <Command>{command}</Command>\r\n   <ResultCode>{resultCode}</ResultCode>\r\n</Response>";
 
@@ -36,7 +37,7 @@ namespace PCL.Tests
         [Fact]
         public async Task RedKeyIsPressed()
         {
-            using (new TestService(TestService.Companion))
+            using (var service = new TestService(TestService.Companion))
             {
                 foreach (string request in new[] { "\x17", @"\x17", "<RedButton>Hit</RedButton>" })
                     Assert.Equal("<RedButton>Pressed</RedButton>", TestService.Send(request));
@@ -45,8 +46,8 @@ namespace PCL.Tests
                 Environment.SetEnvironmentVariable("PCLSTUB_DELAY_MS", "2000");
                 try
                 {
-                    Task<string> sale = Task.Run(() => TestService.Send("<Request><Command>Sale</Command></Request>"));
-                    Thread.Sleep(700);
+                    Task<string> sale = Task.Run(() => TestService.Send(Sale));
+                    service.WaitUntilSent(Sale);
                     Assert.Equal("<RedButton>Pressed</RedButton>", TestService.Send("<RedButton>Hit</RedButton>"));
                     Assert.Equal(Answer("Refund", "10045"), TestService.Send("<Request><Command>Refund</Command></Request>"));
                     await sale;
@@ -61,7 +62,7 @@ namespace PCL.Tests
         [Fact]
         public async Task ErrorAnswers()
         {
-            using (new TestService(TestService.Companion))
+            using (var service = new TestService(TestService.Companion))
             {
                 // the terminal leaves a request with no Command unanswered
                 Assert.Equal("<Response>\r\n   <ResultCode>10041</ResultCode>\r\n</Response>", TestService.Send("<Request></Request>"));
@@ -70,8 +71,8 @@ namespace PCL.Tests
                 Environment.SetEnvironmentVariable("PCLSTUB_DELAY_MS", "2000");
                 try
                 {
-                    Task<string> first = Task.Run(() => TestService.Send("<Request><Command>Sale</Command></Request>"));
-                    Thread.Sleep(700);
+                    Task<string> first = Task.Run(() => TestService.Send(Sale));
+                    service.WaitUntilSent(Sale);
                     Assert.Equal(Answer("Refund", "10045"), TestService.Send("<Request><Command>Refund</Command></Request>"));
                     Assert.Equal(Answer("Sale", "0"), await first);
                 }

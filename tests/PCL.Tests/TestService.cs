@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using UtilsLib;
 
 namespace PCL.Tests
@@ -45,6 +46,14 @@ namespace PCL.Tests
                 stream.Seek(_logStart, SeekOrigin.Begin);
                 return new StreamReader(stream).ReadToEnd();
             }
+        }
+
+        // until the service has logged the request, just before it hands it to the terminal
+        public void WaitUntilSent(string request)
+        {
+            for (int wait = 0; wait < 200 && !Log().Contains("[Info] Send: " + request); wait++)
+                Thread.Sleep(50);
+            Thread.Sleep(100);
         }
 
         // one request on one TCP connection, as a client sends it
