@@ -7,10 +7,11 @@
  * Built as one shared library, PCLService.dll, with PCLWin32Wrapper.dll a symbolic link to it,
  * so that both names share this one terminal's state.
  */
+#include <errno.h>
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
-#include <unistd.h>
+#include <time.h>
 
 #define SERIAL_NUMBER  0x00A1B2C3u
 #define PRODUCT_NUMBER 0x00000E31u
@@ -113,8 +114,11 @@ int doTransactionEx(void *request, void *response, uint16_t application_number,
     const char *delay = getenv("PCLSTUB_DELAY_MS");
     const char *command, *end;
 
-    if (delay)
-        usleep(1000 * atoi(delay));
+    /* the runtime's collector signals every thread; the pinpad goes on waiting */
+    long ms = delay ? atol(delay) : 0;
+    struct timespec wait = { ms / 1000, ms % 1000 * 1000000L };
+    while (nanosleep(&wait, &wait) == -1 && errno == EINTR)
+        ;
     if (!active() || !(command = strstr(in_buffer, "<Command>")))
         return 0;
     command += strlen("<Command>");
