@@ -32,7 +32,7 @@ namespace PCL.Tests
             service.StopService();
 
             // no thread of the server's is left to wait out and abort
-            Assert.InRange(stopwatch.ElapsedMilliseconds, 0, 3000);
+            Assert.InRange(stopwatch.ElapsedMilliseconds, 0, 2000);
 
             Assert.Contains("[Warning] OnStop Service Stopped", service.Log());
             Assert.False(TestService.Listening());
