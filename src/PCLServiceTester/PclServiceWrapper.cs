@@ -53,7 +53,7 @@ namespace PCL.Class
         private static extern bool inputSimul(string str);
 
         [DllImport(Consts.ServiceDllPath, EntryPoint = "getTerminalInfo", CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool getTerminalInfo(ref uint u1, ref uint u2);
+        private static extern bool getTerminalInfo(ref uint serialNumber, ref uint productNumber);
 
         [DllImport(Consts.ServiceDllPath, EntryPoint = "create_itransactionin", CallingConvention = CallingConvention.Cdecl)]
         private static extern IntPtr create_itransactionin();
@@ -69,33 +69,32 @@ namespace PCL.Class
         {
             if (str == "\x17")
                 Globals.Instance.Log.Info("Pressing on Red Abort key...", "PinpadButton", false);
-            var r = inputSimul(str);
-            return r;
+            return inputSimul(str);
         }
 
-        private static bool ApiGetTerminalInfo(ref uint u1, ref uint u2)
+        private static bool ApiGetTerminalInfo(ref uint serialNumber, ref uint productNumber)
         {
-            return getTerminalInfo(ref u1, ref u2);
+            return getTerminalInfo(ref serialNumber, ref productNumber);
         }
 
-        private static bool _ifApiDoTransactionEx = false;
-        private static bool _firstTransaction = true;
+        private static bool _transactionRunning = false;
+        private static bool _pclClosed = true;
         private static IntPtr _transactionReq = IntPtr.Zero;
         private static IntPtr _transactionResp = IntPtr.Zero;
 
-        public static bool _ApiDoTransactionExWithService(string requestStr, StringBuilder outBuffer)
+        public static bool ApiDoTransactionExWithService(string requestStr, StringBuilder outBuffer)
         {
             #region Red Button press
-            bool iReq = requestStr.Contains("\x17") || requestStr.Contains(@"\x17") || requestStr.Contains(@"<RedButton>Hit</RedButton>");
-            if (_ifApiDoTransactionEx && !iReq)
+            bool redButton = requestStr.Contains("\x17") || requestStr.Contains(@"\x17") || requestStr.Contains(@"<RedButton>Hit</RedButton>");
+            if (_transactionRunning && !redButton)
             {
                 outBuffer.Replace(outBuffer.ToString(), Utils.CheckOutput(requestStr, @"", "10045"));
                 Globals.Instance.Log.Warning("Timeout. You should check the status of the last transaction.\r\nThe prev. transaction is already running", "ApiDoTransactionExWithService (PclServiceWrapper)", false);
-                _ifApiDoTransactionEx = false;
+                _transactionRunning = false;
                 return false;
             }
-            _ifApiDoTransactionEx |= !iReq;
-            if (iReq)
+            _transactionRunning |= !redButton;
+            if (redButton)
             {
                 if (PinpadButton("\x17"))
                 {
@@ -107,7 +106,7 @@ namespace PCL.Class
             }
             #endregion
 
-            int it = 2;
+            int attemptsLeft = 2;
             try
             {
                 uint nProductNum = 0;
@@ -116,25 +115,25 @@ namespace PCL.Class
                 do
                 {
                     PclServiceWrapper.ApiStartServiceWithService();
-                    if (it < 2) System.Threading.Thread.Sleep(512);
+                    if (attemptsLeft < 2) Thread.Sleep(512);
                     res = ApiGetTerminalInfo(ref nSerialNum, ref nProductNum);
                     if (res)
                     {
                         break;
                     }
                     PclServiceWrapper.ApiStopServiceWithService(true);
-                    Globals.Instance.Log.Error($"GetTerminalInfo. Restart Service {3 - it}", "doTransactionEx Send", false);
-                } while (--it > 0);
+                    Globals.Instance.Log.Error($"GetTerminalInfo. Restart Service {3 - attemptsLeft}", "doTransactionEx Send", false);
+                } while (--attemptsLeft > 0);
 
                 if (res)
                 {
-                    if (it != 2)
-                        Globals.Instance.Log.Warning($"Restart {3 - it} Successfull; Serial Number: {nSerialNum:X}; Product Number: {nProductNum:X}", "Send", false);
+                    if (attemptsLeft != 2)
+                        Globals.Instance.Log.Warning($"Restart {3 - attemptsLeft} Successfull; Serial Number: {nSerialNum:X}; Product Number: {nProductNum:X}", "Send", false);
 
                     if (requestStr.Contains("Test_Pinpad_Communication"))
                     {
-                        outBuffer.Replace(outBuffer.ToString(), $"<{@"Test_Pinpad_Communication"}>\r\n<ResultCode>{2 - it}</ResultCode>{((2 == it) ? "" : "<!-- Not at the first attempt!-->")}\r\n<SerialNumber>{nSerialNum:X}</SerialNumber>\r\n<ProductNumber>{nProductNum:X}</ProductNumber>\r\n</{@"Test_Pinpad_Communication"}>");
-                        _ifApiDoTransactionEx = false;
+                        outBuffer.Replace(outBuffer.ToString(), $"<Test_Pinpad_Communication>\r\n<ResultCode>{2 - attemptsLeft}</ResultCode>{((2 == attemptsLeft) ? "" : "<!-- Not at the first attempt!-->")}\r\n<SerialNumber>{nSerialNum:X}</SerialNumber>\r\n<ProductNumber>{nProductNum:X}</ProductNumber>\r\n</Test_Pinpad_Communication>");
+                        _transactionRunning = false;
                         return true;
                     }
 
@@ -160,13 +159,13 @@ namespace PCL.Class
                     outBuffer.Replace(outBuffer.ToString(), Utils.CheckOutput(requestStr, @"", "10053"));
                 }
 
-                _ifApiDoTransactionEx = false;
+                _transactionRunning = false;
                 return res;
             }
             catch
             {
                 outBuffer.Replace(outBuffer.ToString(), Utils.CheckOutput(requestStr, @"", "10041"));
-                _ifApiDoTransactionEx = false;
+                _transactionRunning = false;
                 return false;
             }
         }
@@ -177,11 +176,11 @@ namespace PCL.Class
             try
             {
                 bool res = apiStartService();
-                if (_firstTransaction)
+                if (_pclClosed)
                 {
                     if (res)
                     {
-                        _firstTransaction = false;
+                        _pclClosed = false;
                         Thread.Sleep(512);
                     }
                     else
@@ -194,7 +193,7 @@ namespace PCL.Class
             catch (Exception ex)
             {
                 Globals.Instance.Log.Error(ex.Message, "PclServiceWrapper. Start.", false);
-                _firstTransaction = true;
+                _pclClosed = true;
                 return false;
             }
         }
@@ -203,13 +202,13 @@ namespace PCL.Class
         {
             try
             {
-                if (_firstTransaction)
+                if (_pclClosed)
                     UtilsL.DeleteOnStartAndOnClose();
                 else
                 {
                     if (onRestartPcl)
                         Globals.Instance.Log.Warning("Connection problem. Trying to restart  PCL", "Stop.", false);
-                    _firstTransaction = true;
+                    _pclClosed = true;
                     Thread.Sleep(512);
                 }
 

@@ -71,7 +71,7 @@ namespace PCL.Class
 					var strB = new StringBuilder(new string(' ', 8192));
 					string responseStr;
 
-                    bool res = PclServiceWrapper._ApiDoTransactionExWithService(requestStr, strB);
+                    bool res = PclServiceWrapper.ApiDoTransactionExWithService(requestStr, strB);
                     responseStr = strB.ToString().Trim();
 					string ress = res ? responseStr : "Failed\n" + responseStr;
 					Globals.Instance.Log.Info(ress, "Recieved:", false);
