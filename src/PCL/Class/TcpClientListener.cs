@@ -73,14 +73,13 @@ namespace PCL.Class
 
                     bool res = PclServiceWrapper.ApiDoTransactionExWithService(requestStr, strB);
                     responseStr = strB.ToString().Trim();
-					string ress = res ? responseStr : "Failed\n" + responseStr;
-					Globals.Instance.Log.Info(ress, "Recieved:", false);
+					Globals.Instance.Log.Info(res ? responseStr : "Failed\n" + responseStr, "Recieved:", false);
 
                     responseStr = Utils.CheckOutput(requestStr, responseStr, @"10053");
 	                if (strB.ToString() != responseStr)
                         strB.Replace(strB.ToString(), responseStr);
 
-					byte[] byteBuffer = System.Text.Encoding.Default.GetBytes(responseStr);
+					byte[] byteBuffer = Encoding.Default.GetBytes(responseStr);
 	
 					_clientSocket.Send(byteBuffer);
 				}
@@ -114,7 +113,7 @@ namespace PCL.Class
 					}
 				}
 	
-	//-----------------------------------------------------	S//elf detection
+	//-----------------------------------------------------	Self detection
 			public bool IsMarkedForDeletion()
 				{
 					return _markedForDeletion;

@@ -106,7 +106,7 @@ namespace PCL.Class
 						}
 						finally
 						{
-							StopAllSocketListers();
+							StopAllSocketListeners();
 							_mServer = null;
 							_mServerThread = null;
 			                _mStopPurging = true;
@@ -116,7 +116,7 @@ namespace PCL.Class
 	            }
 	
 	//---------------------------------------------	Server Stop.
-			void StopAllSocketListers()
+			void StopAllSocketListeners()
 				{
 					if (_mSocketListenersList != null)
 					{
