@@ -2,13 +2,11 @@ using System;
 using System.ComponentModel;
 using System.Reflection;
 
-using Enum = PCL.Class.Enums;
-
 namespace PCL.Class
 {
     public static class EnumExtension
     {
-        public static string ToDescription(this Enum.ERROR_PCL_UTIL value)
+        public static string ToDescription(this Enums.ERROR_PCL_UTIL value)
         {
             try
             {
