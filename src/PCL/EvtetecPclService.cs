@@ -11,7 +11,7 @@ namespace PCL
     {
         #region Fields
 
-        StringBuilder _strB = null;
+        StringBuilder _companion = null;
             TcpServer _tcpServer = null;
         
         public static bool ServiceStarted = true;
@@ -83,7 +83,7 @@ namespace PCL
                                 PclServiceWrapper.ApiStopServiceWithService();
                                 break;
                             case (int)CustomCommands.ActivateCompanion:
-                                PclUtilitiesWrapper.ActivateByConfig(_strB, new StringBuilder(100));
+                                PclUtilitiesWrapper.ActivateByConfig(_companion, new StringBuilder(100));
                                 break;
                         }
                 }
@@ -95,22 +95,22 @@ namespace PCL
                 if (!PclServiceWrapper.ApiStartServiceWithService())
                     return false;
 
-                bool bConnectedByConfig = PclUtilitiesWrapper.ConnectedDevicesbyConfig();
+                PclUtilitiesWrapper.ConnectedDevicesByConfig();
 
-                _strB = new StringBuilder(UtilsL.ConfigIniValue(UtilsL.ConfigIniType.UsbCOMString));
+                _companion = new StringBuilder(UtilsL.ConfigIniValue(UtilsL.ConfigIniType.UsbCOMString));
                 var strbActivated = new StringBuilder(100);
                 var sPortNo = UtilsL.ConfigIniValue(UtilsL.ConfigIniType.HostPort);
-                string strActivatedFr = $"Release: {Globals.Instance.ReleaseDate.ToShortDateString()}; Version: {Globals.Instance.Version}; Machine Name: {Environment.MachineName}; IP Address: {Utils.IpAddress(Environment.MachineName)}; Port: {sPortNo}.";
-                bool actByConfig = PclUtilitiesWrapper.ActivateByConfig(_strB, strbActivated);
+                string startMessage = $"Release: {Globals.Instance.ReleaseDate.ToShortDateString()}; Version: {Globals.Instance.Version}; Machine Name: {Environment.MachineName}; IP Address: {Utils.IpAddress(Environment.MachineName)}; Port: {sPortNo}.";
+                bool actByConfig = PclUtilitiesWrapper.ActivateByConfig(_companion, strbActivated);
 
                 if (!actByConfig)
                 {
-                    strActivatedFr += (strbActivated.ToString().Trim() != "") ?  ("\nActivation not succeeded on " + strbActivated) : ("\nUnable to find companion."); 
+                    startMessage += (strbActivated.ToString().Trim() != "") ?  ("\nActivation not succeeded on " + strbActivated) : ("\nUnable to find companion."); 
                 }
                 _tcpServer = new TcpServer(System.Net.IPAddress.Any, Convert.ToInt32(sPortNo));
                 _tcpServer.StartServerWithService();
 
-                Globals.Instance.Log.Info(strActivatedFr, "StartWindowsService", false);
+                Globals.Instance.Log.Info(startMessage, "StartWindowsService", false);
                 return true;
             }
         #endregion Methods

@@ -17,16 +17,16 @@ namespace PCL.Class
 
         #region Methods
 
-        public static bool ActivateByConfig(StringBuilder strB, StringBuilder strBActivated)
+        public static bool ActivateByConfig(StringBuilder strBWhatToBe, StringBuilder strBActivated)
         {
-            return ActivateIfExist(strB, strBActivated);
+            return ActivateIfExist(strBWhatToBe, strBActivated);
         }
 
-        public static bool ConnectedDevicesbyConfig()
+        public static bool ConnectedDevicesByConfig()
         {
-            var strBb = new StringBuilder(100);
-            ConnectedDevices(strBb);
-            return !string.IsNullOrWhiteSpace(strBb.ToString());
+            var strBDevices = new StringBuilder(100);
+            ConnectedDevices(strBDevices);
+            return !string.IsNullOrWhiteSpace(strBDevices.ToString());
         }
 
         #endregion Methods

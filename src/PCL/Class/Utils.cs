@@ -6,14 +6,13 @@ namespace PCL.Class
 
     internal class Utils
         {
-            public static string IpAddress(string serverComuterName)
+            public static string IpAddress(string serverComputerName)
                 {
-                    string strServer = serverComuterName;
                     IPHostEntry ipHostInfo ;
                     string returnAddress = IPAddress.Loopback.ToString();
                     try
                     {
-                        ipHostInfo = Dns.GetHostEntry(strServer);  
+                        ipHostInfo = Dns.GetHostEntry(serverComputerName);  
                     }
                     catch
                     {
@@ -44,17 +43,17 @@ namespace PCL.Class
                     string response = responseStr.Trim();
                     if (string.IsNullOrEmpty(response))
                     {
-                        var sC = requestStr.Contains("Test_Pinpad_Communication")
+                        var command = requestStr.Contains("Test_Pinpad_Communication")
                             ? "Test PinPad Communication"
                             : UtilsLib.UtilsL.GetStringBetweenTwoStrings(requestStr, "<Command>", "</");
 
-                        sC = (sC != "")
-                            ? "   <Command>" + sC + "</Command>\r\n"
+                        command = (command != "")
+                            ? "   <Command>" + command + "</Command>\r\n"
                             : "";
-                        string value = (resultCode == "1043") ? "Status" : "ResultCode";
+                        string element = (resultCode == "1043") ? "Status" : "ResultCode";
                         response =
-                            "<Response>\r\n" + sC +
-                            @"   <"+ value + ">" +   resultCode + "</" + value + ">\r\n" +
+                            "<Response>\r\n" + command +
+                            @"   <"+ element + ">" +   resultCode + "</" + element + ">\r\n" +
                             @"</Response>";
 
                         Globals.Instance.Log.Error(response, "PclServiceWrapper", false);
