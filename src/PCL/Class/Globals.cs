@@ -15,7 +15,7 @@ namespace PCL.Class
 
         public Logger.Logger Log { get; private set; }
 
-        public IPAddress HttpServerIpAddress { get; private set; }
+        public IPAddress ServerIpAddress { get; private set; }
 
         public string LocalFolder
         {
@@ -60,7 +60,7 @@ namespace PCL.Class
         private Globals()
         {
             Log = new Logger.Logger();
-            HttpServerIpAddress = IPAddress.Parse(Utils.IpAddress(Environment.MachineName));
+            ServerIpAddress = IPAddress.Parse(Utils.IpAddress(Environment.MachineName));
         }
     }
 }

@@ -16,7 +16,7 @@ namespace PCL.Class
 			Thread _mPurgingThread;
 			ArrayList _mSocketListenersList = null;
 	
-			public static IPAddress DEFAULT_SERVER = Globals.Instance.HttpServerIpAddress;
+			public static IPAddress DEFAULT_SERVER = Globals.Instance.ServerIpAddress;
 			public static int DEFAULT_PORT = Convert.ToInt32(UtilsL.ConfigIniValue(UtilsL.ConfigIniType.HostPort));
 			public static IPEndPoint DEFAULT_IP_END_POINT = new IPEndPoint(DEFAULT_SERVER, DEFAULT_PORT);
 	//---------------------------------------------------
